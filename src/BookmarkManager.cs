@@ -114,9 +114,14 @@ namespace RenviRia.SharpWebBrowser {
             if (!string.IsNullOrEmpty(url)) {
                 item.Url = url;
             }
-            // Only ParentId changes here; the entry stays in the list of its old parent.
+            // A new parent moves the entry from its old parent's list into the new one's.
             if (parent != -2) {
+                bm[item.ParentId].Remove(item);
                 item.ParentId = parent;
+                if (!bm.ContainsKey(parent)) {
+                    bm.Add(parent, new List<BookmarkItem>());
+                }
+                bm[parent].Add(item);
             }
             BookmarkItemChanged();
         }
@@ -148,11 +153,14 @@ namespace RenviRia.SharpWebBrowser {
             RemoveDirectory(item.Id);
         }
         /// <summary>
-        /// Drops the folder's child list first, then the folder entry itself; children of nested
-        /// subfolders stay listed under their own ids.
+        /// Removes everything under the folder first, subfolders with their contents, then the
+        /// folder's child list and the folder entry itself.
         /// </summary>
         public void RemoveDirectory(int id) {
             if (bm.ContainsKey(id)) {
+                foreach (var child in bm[id].ToArray()) {
+                    RemoveDirectory(child.Id);
+                }
                 bm.Remove(id);
             }
             Remove(id);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using RenviRia.SharpWebBrowser;
@@ -45,7 +46,7 @@ namespace Bookmark.Tests {
         public void MenuListsEntriesAndNavigates() {
             BookmarkManager mgr = host.Open();
             ToolStripItemCollection menu = mgr.GetMenu(new ToolStrip());
-            Assert.Equal(new[] { "BookmarkManager_BookmarkManage", "", "strNoItem", "", "createFolderText" }, menu.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "BookmarkManager_BookmarkManage", "", "strNoItem", "", "createFolderText" }, TestHost.Texts(menu));
             Assert.IsType<ToolStripSeparator>(menu[1]);
             Assert.False(menu[2].Enabled);
 
@@ -54,13 +55,44 @@ namespace Bookmark.Tests {
             mgr.Add(new BookmarkItem { Name = "In", Url = "http://in", Type = BookmarkItemType.Item, ParentId = 1 });
             mgr.Add("Top", "http://top");
             menu = mgr.GetMenu(new ToolStrip());
-            Assert.Equal(new[] { "BookmarkManager_BookmarkManage", "", "F", "Empty", "Top", "", "createFolderText" }, menu.Cast<ToolStripItem>().Select(i => i.Text));
-            Assert.Equal(new[] { "In", "", "createFolderText" }, TestHost.Item(menu, "F").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "BookmarkManager_BookmarkManage", "", "F", "Empty", "Top", "", "createFolderText" }, TestHost.Texts(menu));
+            Assert.Equal(new[] { "In", "", "createFolderText" }, TestHost.Texts(TestHost.Item(menu, "F").DropDownItems));
             ToolStripItem placeholder = TestHost.Item(menu, "Empty").DropDownItems[0];
             Assert.Equal("strNoItem", placeholder.Text);
             Assert.False(placeholder.Enabled);
             Assert.Equal("http://top", host.Click(mgr, "Top"));
             Assert.Equal("http://in", host.Click(mgr, "F", "In"));
+        }
+
+        [Fact]
+        public void SetEditsAndMovesEntries() {
+            BookmarkManager mgr = host.Open();
+            mgr.Add("F", BookmarkItemType.Dir);
+            mgr.Add("A", "http://a");
+            mgr.Set(2, "B", "http://b", -2);
+            mgr.Set(2, "", null, -2);
+            Assert.Equal("http://b", host.Click(mgr, "B"));
+
+            mgr.Set(2, null, "", 1);
+            Assert.DoesNotContain("B", TestHost.Texts(mgr.GetMenu(new ToolStrip())));
+            Assert.Equal("http://b", host.Click(mgr, "F", "B"));
+            Assert.Throws<KeyNotFoundException>(() => mgr.Set(9, "X", "http://x", -2));
+        }
+
+        [Fact]
+        public void RemovesBookmarksAndFoldersWithAllTheyHold() {
+            BookmarkManager mgr = host.Open();
+            mgr.Add("A", "http://a");
+            mgr.Add("F", BookmarkItemType.Dir);
+            mgr.Add(new BookmarkItem { Name = "Sub", Type = BookmarkItemType.Dir, ParentId = 2 });
+            mgr.Add(new BookmarkItem { Name = "Deep", Url = "http://deep", Type = BookmarkItemType.Item, ParentId = 3 });
+            mgr.RemoveItem(1);
+            Assert.False(mgr.IsContains(1));
+            mgr.RemoveDirectory(2);
+            Assert.False(mgr.IsContains(2) || mgr.IsContains(3) || mgr.IsContains(4));
+            Assert.Equal(new[] { "BookmarkManager_BookmarkManage", "", "strNoItem", "", "createFolderText" }, TestHost.Texts(mgr.GetMenu(new ToolStrip())));
+            mgr.Save();
+            Assert.DoesNotContain("ID=", host.Config);
         }
 
         [Fact]

@@ -38,6 +38,10 @@ namespace Bookmark.Tests {
             get { return File.ReadAllText(Path.Combine(Folder, "Bookmark.config")); }
         }
 
+        public static string[] Texts(ToolStripItemCollection items) {
+            return items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+        }
+
         public static ToolStripMenuItem Item(ToolStripItemCollection items, string text) {
             return items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
         }
