@@ -351,6 +351,7 @@ namespace RenviRia.SharpWebBrowser
 
             ToolStripMenuItem mi = new ToolStripMenuItem( mgr.lang.Get( "BookmarkManager_Expand" ) );
             mi.Font = new Font( mi.Font, FontStyle.Bold );
+            mi.Click += new EventHandler( expand_Click );
             root.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
             root.ContextMenuStrip.Items.Add( mi );
 
@@ -445,6 +446,7 @@ namespace RenviRia.SharpWebBrowser
 
             ToolStripMenuItem mi = new ToolStripMenuItem( mgr.lang.Get( "BookmarkManager_Expand" ) );
             mi.Font = new Font( mi.Font, FontStyle.Bold );
+            mi.Click += new EventHandler( expand_Click );
             root.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
             root.ContextMenuStrip.Items.Add( mi );
 
@@ -720,8 +722,8 @@ namespace RenviRia.SharpWebBrowser
         private void treeView1_BeforeSelect( object sender, TreeViewCancelEventArgs e )
         {
             // Before the first selection there is nothing whose edits could be lost, so no prompt
-            // is needed.
-            if( treeView1.SelectedNode == null )
+            // is needed; nor after a rebuild, though Mono still returns the old node, out of the tree.
+            if( treeView1.SelectedNode == null || treeView1.SelectedNode.TreeView == null )
                 return;
             if( treeView1.SelectedNode.Text == mgr.lang.Get( "BookmarkManager_RootNode" ) )
                 return;
@@ -733,12 +735,15 @@ namespace RenviRia.SharpWebBrowser
                 if( MessageBox.Show( mgr.lang.Get( "BookmarkManager_ModifyConfirm" ),
                     mgr.lang.Get( "strName" ), MessageBoxButtons.YesNo, MessageBoxIcon.Information ) == DialogResult.Yes )
                 {
-                    // Saving rebuilds the tree while the selection is still changing.
+                    // Saving rebuilds the tree, so the node being selected is no longer in it; its
+                    // counterpart in the new tree is selected instead.
                     button3_Click( sender, e );
                     if( isDirOnly )
                         RefreshList( true );
                     else
                         RefreshList();
+                    e.Cancel = true;
+                    treeView1.SelectedNode = e.Node is NodeWithID ? treeView1.Nodes.Find( e.Node.Name, true )[0] : treeView1.Nodes[0];
                 }
             }
         }

@@ -69,5 +69,49 @@ namespace Bookmark.Tests {
             });
             Assert.Equal("http://b2", host.Click(mgr, "B"));
         }
+
+        [Fact]
+        public void ManageDialogEditsAndRemovesEntries() {
+            BookmarkManager mgr = host.Open();
+            mgr.Add("A", "http://a");
+            mgr.Add("B", "http://b");
+            mgr.Add("C", "http://c");
+            ToolStripItemCollection menu = mgr.GetMenu(new ToolStrip());
+            TestHost.Drive(() => menu[0].PerformClick(), f => {
+                Control name = f.Controls["tbName"];
+                Select(f, 1);
+                name.Text = "A2";
+                Press(f, "button3");
+                Assert.Equal("http://a", host.Click(mgr, "A2"));
+                Select(f, 1);
+                name.Text = "";
+                Press(f, "button3");
+                Assert.Equal("http://a", host.Click(mgr, "A2"));
+
+                Select(f, 1);
+                name.Text = "A3";
+                TestHost.Answer("Yes");
+                Select(f, 2);
+                Assert.Equal("http://a", host.Click(mgr, "A3"));
+                Assert.Same(Tree(f).Nodes.Find("2", true)[0], Tree(f).SelectedNode);
+                Assert.Equal("B", name.Text);
+                Assert.Equal("http://b", f.Controls["tbUrl"].Text);
+                Assert.Equal("BookmarkManager_RootNode/B", f.Controls["tbLocation"].Text);
+
+                TestHost.Answer("Yes");
+                Tree(f).SelectedNode.ContextMenuStrip.Items[3].PerformClick();
+                Assert.False(mgr.IsContains(2));
+                Assert.Empty(Tree(f).Nodes.Find("2", true));
+                Assert.Same(Tree(f).Nodes[0], Tree(f).SelectedNode);
+                Select(f, 3);
+                Assert.Equal("C", name.Text);
+
+                TreeNode root = Tree(f).Nodes[0];
+                Tree(f).SelectedNode = root;
+                root.Collapse();
+                root.ContextMenuStrip.Items[0].PerformClick();
+                Assert.True(root.IsExpanded);
+            });
+        }
     }
 }

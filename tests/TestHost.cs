@@ -83,11 +83,22 @@ namespace Bookmark.Tests {
                     f.Close();
                 }
             };
+            // Closes whatever is still open when the dialog hangs, such as a message box nobody answers.
+            System.Windows.Forms.Timer watchdog = new System.Windows.Forms.Timer { Interval = 20000 };
+            watchdog.Tick += (s, e) => {
+                watchdog.Stop();
+                error = error ?? ExceptionDispatchInfo.Capture(new TimeoutException("the dialog was left open"));
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) {
+                    f.Close();
+                }
+            };
             Application.Idle += idle;
             Application.ThreadException += thrown;
+            watchdog.Start();
             try {
                 open();
             } finally {
+                watchdog.Dispose();
                 Application.ThreadException -= thrown;
                 Application.Idle -= idle;
             }
