@@ -672,9 +672,9 @@ namespace RenviRia.SharpWebBrowser
                 try
                 {
                     // The root node is a plain TreeNode rather than a NodeWithID, so the cast
-                    // fails when the root or nothing is selected; a null selection also ends here,
-                    // and either way the new entry becomes top level with parent -1.
-                    item.ParentId = ( (NodeWithID)treeView1.SelectedNode ).ID;
+                    // fails when the root is selected, and no selection counts as the root; either
+                    // way the new entry becomes top level with parent -1.
+                    item.ParentId = ( (NodeWithID)( treeView1.SelectedNode ?? treeView1.Nodes[0] ) ).ID;
                 }
                 catch( InvalidCastException )
                 {
@@ -683,12 +683,14 @@ namespace RenviRia.SharpWebBrowser
                 mgr.Add( item );
             }
 
-            // Rebuilding replaces every node, so the selection is lost after each apply and a tree
-            // matching the current type filter is drawn again.
-            if( runtype == ManageType.Dir )
+            // Rebuilding replaces every node, so after each apply the same view is drawn again,
+            // folders only when adding, and the selected entry's counterpart in it is selected.
+            TreeNode selected = treeView1.SelectedNode;
+            if( isDirOnly )
                 RefreshList( true );
             else
                 RefreshList();
+            treeView1.SelectedNode = selected is NodeWithID ? treeView1.Nodes.Find( selected.Name, true )[0] : treeView1.Nodes[0];
         }
 
         private void treeView1_AfterSelect( object sender, TreeViewEventArgs e )

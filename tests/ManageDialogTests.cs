@@ -27,7 +27,9 @@ namespace Bookmark.Tests {
                 Assert.Equal("http://page", f.Controls["tbUrl"].Text);
                 Select(f, 1);
                 Assert.Equal("BookmarkManager_RootNode/F", f.Controls["tbLocation"].Text);
-                Press(f, "button1");
+                Press(f, "button3");
+                Assert.Empty(Tree(f).Nodes.Find("2", true));
+                Press(f, "button2");
             });
             Assert.Equal("http://page", host.Click(mgr, "F", "Page"));
 
@@ -83,7 +85,7 @@ namespace Bookmark.Tests {
                 name.Text = "A2";
                 Press(f, "button3");
                 Assert.Equal("http://a", host.Click(mgr, "A2"));
-                Select(f, 1);
+                Assert.Same(Tree(f).Nodes.Find("1", true)[0], Tree(f).SelectedNode);
                 name.Text = "";
                 Press(f, "button3");
                 Assert.Equal("http://a", host.Click(mgr, "A2"));
