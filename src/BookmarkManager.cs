@@ -320,75 +320,75 @@ namespace RenviRia.SharpWebBrowser {
             values.Add(manage);
             values.Add(new ToolStripSeparator());
 
-            List<BookmarkItem> dicv = new List<BookmarkItem>();
+            List<BookmarkItem> allItems = new List<BookmarkItem>();
             foreach (var item in bm) {
                 foreach (var value in item.Value) {
-                    dicv.Add(value);
+                    allItems.Add(value);
                 }
             }
-            List<BookmarkItem> dirvH = new List<BookmarkItem>();
-            List<BookmarkItem> dirvH2 = new List<BookmarkItem>();
-            List<BookmarkItem> itmHs = new List<BookmarkItem>();
+            List<BookmarkItem> dirsWithChildren = new List<BookmarkItem>();
+            List<BookmarkItem> emptyDirs = new List<BookmarkItem>();
+            List<BookmarkItem> bookmarkItems = new List<BookmarkItem>();
             // Splits the entries into folders with children, empty folders, and bookmarks.
-            foreach (var item in dicv) {
+            foreach (var item in allItems) {
                 if (item.Type == BookmarkItemType.Dir) {
                     if (item.HasChild) {
-                        dirvH.Add(item);
+                        dirsWithChildren.Add(item);
                     }else{
-                        dirvH2.Add(item);
+                        emptyDirs.Add(item);
                     }
                 } else if (item.Type == BookmarkItemType.Item) {
-                    itmHs.Add(item);
+                    bookmarkItems.Add(item);
                 }
             }
 
-            List<DropDownItemWithID> itms = new List<DropDownItemWithID>();
-            foreach (var item in itmHs) {
-                DropDownItemWithID thimMenu = new DropDownItemWithID(item.Id);
-                thimMenu.Text = item.Name;
-                thimMenu.Click += bookmarkItem_Click;
-                thimMenu.ParentID = item.ParentId;
-                itms.Add(thimMenu);
+            List<DropDownItemWithID> bookmarkMenus = new List<DropDownItemWithID>();
+            foreach (var item in bookmarkItems) {
+                DropDownItemWithID menuItem = new DropDownItemWithID(item.Id);
+                menuItem.Text = item.Name;
+                menuItem.Click += bookmarkItem_Click;
+                menuItem.ParentID = item.ParentId;
+                bookmarkMenus.Add(menuItem);
             }
 
-            List<DropDownItemWithID> dirvHs = new List<DropDownItemWithID>();
+            List<DropDownItemWithID> emptyDirMenus = new List<DropDownItemWithID>();
             // An empty folder shows a disabled placeholder plus a create-folder entry.
-            foreach (var item in dirvH2) {
-                DropDownItemWithID thimMenu = new DropDownItemWithID(item.Id);
-                thimMenu.Text = item.Name;
+            foreach (var item in emptyDirs) {
+                DropDownItemWithID menuItem = new DropDownItemWithID(item.Id);
+                menuItem.Text = item.Name;
                 var noitem = new ToolStripMenuItem(lang.Get("strNoItem"));
                 noitem.Enabled = false;
-                thimMenu.DropDownItems.Add(noitem);
-                thimMenu.DropDownItems.Add(new ToolStripSeparator());
+                menuItem.DropDownItems.Add(noitem);
+                menuItem.DropDownItems.Add(new ToolStripSeparator());
                 var createdir = new ToolStripMenuItem(lang.Get("createFolderText"));
                 createdir.Click += createDir_Click;
-                thimMenu.DropDownItems.Add(createdir);
-                thimMenu.ParentID = item.ParentId;
-                dirvHs.Add(thimMenu);
+                menuItem.DropDownItems.Add(createdir);
+                menuItem.ParentID = item.ParentId;
+                emptyDirMenus.Add(menuItem);
             }
 
-            List<DropDownItemWithID> dirs = new List<DropDownItemWithID>();
-            foreach (var item in dirvH) {
-                DropDownItemWithID thimMenu = new DropDownItemWithID(item.Id);
-                thimMenu.Text = item.Name; ;
-                thimMenu.ParentID = item.ParentId;
-                dirs.Add(thimMenu);
+            List<DropDownItemWithID> dirMenus = new List<DropDownItemWithID>();
+            foreach (var item in dirsWithChildren) {
+                DropDownItemWithID menuItem = new DropDownItemWithID(item.Id);
+                menuItem.Text = item.Name;
+                menuItem.ParentID = item.ParentId;
+                dirMenus.Add(menuItem);
             }
 
             // Attaches children to each non-empty folder: bookmarks first, then empty folders,
             // then subfolders. Only top-level folders are added to the root menu.
-            foreach (var item in dirs) {
-                foreach (var itm in itms) {
+            foreach (var item in dirMenus) {
+                foreach (var itm in bookmarkMenus) {
                     if (itm.ParentID == item.ID) {
                         item.DropDownItems.Add(itm);
                     }
                 }
-                foreach (var itm in dirvHs) {
+                foreach (var itm in emptyDirMenus) {
                     if (itm.ParentID == item.ID) {
                         item.DropDownItems.Add(itm);
                     }
                 }
-                foreach (var itm in dirs) {
+                foreach (var itm in dirMenus) {
                     if (itm.ParentID == item.ID) {
                         item.DropDownItems.Add(itm);
                     }
@@ -405,12 +405,12 @@ namespace RenviRia.SharpWebBrowser {
                 }
             }
 
-            foreach (var item in dirvHs) {
+            foreach (var item in emptyDirMenus) {
                 if (item.ParentID == -1) {
                     values.Add(item);
                 }
             }
-            foreach (var item in itms) {
+            foreach (var item in bookmarkMenus) {
                 if (item.ParentID == -1) {
                     values.Add(item);
                 }
@@ -446,13 +446,13 @@ namespace RenviRia.SharpWebBrowser {
         /// </summary>
         void bookmarkItem_Click(object sender, EventArgs e) {
             int ID = ((DropDownItemWithID)sender).ID;
-            List<BookmarkItem> dicv = new List<BookmarkItem>();
+            List<BookmarkItem> allItems = new List<BookmarkItem>();
             foreach (var item in bm) {
                 foreach (var value in item.Value) {
-                    dicv.Add(value);
+                    allItems.Add(value);
                 }
             }
-            foreach (var item in dicv) {
+            foreach (var item in allItems) {
                 if (item.Id == ID) {
                     main.WB_Navigate(item.Url);
                     break;
