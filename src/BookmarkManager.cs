@@ -213,7 +213,6 @@ namespace RenviRia.SharpWebBrowser {
                         BookmarkItem dir = new BookmarkItem();
                         dir.Name = reader.GetAttribute("Name");
                         dir.Type = BookmarkItemType.Dir;
-                        reader.GetAttribute("ID");
                         // int.Parse throws if ID or PID is missing or not a number.
                         dir.Id = int.Parse(reader.GetAttribute("ID"));
                         dir.ParentId = int.Parse(reader.GetAttribute("PID"));
@@ -273,17 +272,17 @@ namespace RenviRia.SharpWebBrowser {
                     continue;
                 }
                 // The XML is built by hand, so every attribute value is escaped with
-                // GetUriEncoded.
+                // GetXmlEscaped.
                 string val = "<";
                 if (item.Type == BookmarkItemType.Dir) {
                     val += "dir Name=\"";
                 } else {
                     val += "item Name=\"";
                 }
-                val += GetUriEncoded(item.Name);
+                val += GetXmlEscaped(item.Name);
                 val += "\" Url=\"";
                 if (!String.IsNullOrEmpty(item.Url)) {
-                    val += GetUriEncoded(item.Url);
+                    val += GetXmlEscaped(item.Url);
                 }
                 val += String.Format("\" ID=\"{0}", item.Id);
                 val += String.Format("\" PID=\"{0}\" />", item.ParentId);
@@ -297,9 +296,8 @@ namespace RenviRia.SharpWebBrowser {
         /// <summary>
         /// The &amp; replacement goes first so entities added later are not escaped twice.
         /// </summary>
-        string GetUriEncoded(string uri) {
-            string returnVal = uri;
-            returnVal = Text.Regex.Replace(uri, "&", "&amp;");
+        string GetXmlEscaped(string value) {
+            string returnVal = Text.Regex.Replace(value, "&", "&amp;");
             returnVal = Text.Regex.Replace(returnVal, "\"", "&quot;");
             returnVal = Text.Regex.Replace(returnVal, "'", "&apos;");
             returnVal = Text.Regex.Replace(returnVal, "<", "&lt;");
