@@ -17,7 +17,7 @@ namespace RenviRia.SharpWebBrowser {
         /// Highest id handed out so far; Load raises it to the largest stored id, so new entries
         /// never reuse one.
         /// </summary>
-        int count = 0;
+        int highestId = 0;
         internal ILangMgr lang;
         internal IMainControl main;
         /// <summary>
@@ -61,9 +61,9 @@ namespace RenviRia.SharpWebBrowser {
         }
 
         public void Add(BookmarkItem item) {
-            // Ids only grow: removing an entry never lowers count, so freed ids are not reused.
-            count = count + 1;
-            item.Id = count;
+            // Ids only grow: removing an entry never lowers highestId, so freed ids are not reused.
+            highestId = highestId + 1;
+            item.Id = highestId;
             if (!bm.ContainsKey(item.ParentId)) {
                 bm.Add(item.ParentId, new List<BookmarkItem>());
             }
@@ -238,8 +238,8 @@ namespace RenviRia.SharpWebBrowser {
                     bm.Add(item.ParentId, new List<BookmarkItem>());
                 }
                 bm[item.ParentId].Add(item);
-                if (item.Id > count) {
-                    count = item.Id;
+                if (item.Id > highestId) {
+                    highestId = item.Id;
                 }
             }
             // Runs as a second pass because children may appear in the file after their parent.
@@ -263,8 +263,8 @@ namespace RenviRia.SharpWebBrowser {
                     values.Add(value.Id, value);
                 }
             }
-            // Writes entries in id order from 0 to count and skips ids that no longer exist.
-            for (int i = 0; i <= count; i++) {
+            // Writes entries in id order from 0 to highestId and skips ids that no longer exist.
+            for (int i = 0; i <= highestId; i++) {
                 BookmarkItem item;
                 try {
                     item = values[i];
