@@ -250,12 +250,12 @@ namespace RenviRia.SharpWebBrowser
             treeView1.Nodes.Clear();
             TreeNode root = new TreeNode( mgr.lang.Get( "BookmarkManager_RootNode" ) );
             List<BookmarkItem> items = new List<BookmarkItem>();
-            foreach( List<BookmarkItem> li1 in mgr.bm.Values )
-                foreach( BookmarkItem item in li1 )
+            foreach( List<BookmarkItem> list in mgr.bm.Values )
+                foreach( BookmarkItem item in list )
                     items.Add( item );
 
             // DirWithChild
-            List<BookmarkItem> childlDirItems = new List<BookmarkItem>();
+            List<BookmarkItem> childDirItems = new List<BookmarkItem>();
             // DirNoChild
             List<BookmarkItem> noChildDirItems = new List<BookmarkItem>();
             // Item
@@ -267,7 +267,7 @@ namespace RenviRia.SharpWebBrowser
                 {
                     case BookmarkItemType.Dir:
                         if( item.HasChild )
-                            childlDirItems.Add( item );
+                            childDirItems.Add( item );
                         else
                             noChildDirItems.Add( item );
                         break;
@@ -304,7 +304,7 @@ namespace RenviRia.SharpWebBrowser
             }
 
             List<NodeWithID> hasChildDirNodes = new List<NodeWithID>();
-            foreach( BookmarkItem item in childlDirItems )
+            foreach( BookmarkItem item in childDirItems )
             {
                 nodeWithId = new NodeWithID( item.Name, item.Id );
                 nodeWithId.ParentID = item.ParentId;
@@ -376,12 +376,12 @@ namespace RenviRia.SharpWebBrowser
             treeView1.Nodes.Clear();
             TreeNode root = new TreeNode( mgr.lang.Get( "BookmarkManager_RootNode" ) );
             List<BookmarkItem> items = new List<BookmarkItem>();
-            foreach( List<BookmarkItem> li1 in mgr.bm.Values )
-                foreach( BookmarkItem item in li1 )
+            foreach( List<BookmarkItem> list in mgr.bm.Values )
+                foreach( BookmarkItem item in list )
                     items.Add( item );
 
             // DirWithChild
-            List<BookmarkItem> childlDirItems = new List<BookmarkItem>();
+            List<BookmarkItem> childDirItems = new List<BookmarkItem>();
             // DirNoChild
             List<BookmarkItem> noChildDirItems = new List<BookmarkItem>();
 
@@ -391,7 +391,7 @@ namespace RenviRia.SharpWebBrowser
                 {
                     case BookmarkItemType.Dir:
                         if( item.HasChild )
-                            childlDirItems.Add( item );
+                            childDirItems.Add( item );
                         else
                             noChildDirItems.Add( item );
                         break;
@@ -412,7 +412,7 @@ namespace RenviRia.SharpWebBrowser
             }
 
             List<NodeWithID> hasChildDirNodes = new List<NodeWithID>();
-            foreach( BookmarkItem item in childlDirItems )
+            foreach( BookmarkItem item in childDirItems )
             {
                 nodeWithId = new NodeWithID( item.Name, item.Id );
                 nodeWithId.ParentID = item.ParentId;
