@@ -288,7 +288,7 @@ namespace RenviRia.SharpWebBrowser
                 nodeWithId.ParentID = item.ParentId;
                 // setNodeContext runs before Type is assigned, so Type still holds its default
                 // value when the menu is chosen.
-                setNodeContext( ref nodeWithId );
+                setNodeContext( nodeWithId );
                 nodeWithId.Type = BookmarkItemType.Item;
                 noDirNodes.Add( nodeWithId );
             }
@@ -298,7 +298,7 @@ namespace RenviRia.SharpWebBrowser
             {
                 nodeWithId = new NodeWithID( item.Name, item.Id );
                 nodeWithId.ParentID = item.ParentId;
-                setNodeContext( ref nodeWithId );
+                setNodeContext( nodeWithId );
                 nodeWithId.Type = BookmarkItemType.Dir;
                 noChildDirNodes.Add( nodeWithId );
             }
@@ -308,7 +308,7 @@ namespace RenviRia.SharpWebBrowser
             {
                 nodeWithId = new NodeWithID( item.Name, item.Id );
                 nodeWithId.ParentID = item.ParentId;
-                setNodeContext( ref nodeWithId );
+                setNodeContext( nodeWithId );
                 nodeWithId.Type = BookmarkItemType.Dir;
                 hasChildDirNodes.Add( nodeWithId );
             }
@@ -458,10 +458,9 @@ namespace RenviRia.SharpWebBrowser
         /// Each call replaces the tree-wide context menu with a new, empty one. Folder nodes get
         /// their own menu with Expand, Edit and Remove.
         /// </summary>
-        private void setNodeContext( ref NodeWithID node )
+        private void setNodeContext( NodeWithID node )
         {
             treeView1.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
-            new ToolStripItemCollection( treeView1.ContextMenuStrip, new ToolStripItem[] { } );
 
             switch( node.Type )
             {
@@ -486,7 +485,6 @@ namespace RenviRia.SharpWebBrowser
                 default:
                     break;
             }
-            return;
         }
 
         private void remove_Click( object sender, EventArgs e )
@@ -497,11 +495,11 @@ namespace RenviRia.SharpWebBrowser
             {
                 // The selected node is cast without a check, so remove is reached only from a
                 // folder's menu while a NodeWithID is selected.
-                NodeWithID target = (NodeWithID)treeView1.SelectedNode;
-                if( target.Type == BookmarkItemType.Item )
-                    mgr.RemoveItem( target.ID );
+                NodeWithID node = (NodeWithID)treeView1.SelectedNode;
+                if( node.Type == BookmarkItemType.Item )
+                    mgr.RemoveItem( node.ID );
                 else
-                    mgr.RemoveDirectory( target.ID );
+                    mgr.RemoveDirectory( node.ID );
 
                 // After removal the tree is rebuilt for the current type and selection moves to
                 // the root, since the removed node no longer exists.
